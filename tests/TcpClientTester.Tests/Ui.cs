@@ -118,6 +118,18 @@ namespace TcpClientTester.Tests
             return Pump(() => client.Poll(0, SelectMode.SelectRead) && client.Available == 0);
         }
 
+        /// <summary>
+        /// A key pressed on the grid, through the window's KeyDown handler. Mono's grid would also move the
+        /// current cell by itself, which on Windows the handler's SuppressKeyPress stops.
+        /// </summary>
+        public static KeyEventArgs Key(Form form, Keys keys)
+        {
+            KeyEventArgs e = new KeyEventArgs(keys);
+            form.GetType().GetMethod("dgvList_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(form, new object[] { Get<DataGridView>(form, "dgvList"), e });
+            return e;
+        }
+
         public static void Close(Form form)
         {
             Button stop = Get<Button>(form, "cmdStop");
