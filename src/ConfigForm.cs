@@ -82,7 +82,6 @@ namespace TcpClientTester
             this.numMaxClientSocket.Name = "numMaxClientSocket";
             this.numMaxClientSocket.Size = new System.Drawing.Size(120, 23);
             this.numMaxClientSocket.TabIndex = 1;
-            this.numMaxClientSocket.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
             this.numMaxClientSocket.Value = new decimal(new int[] {
             1,
             0,
@@ -115,7 +114,6 @@ namespace TcpClientTester
             this.numMaxRow.Name = "numMaxRow";
             this.numMaxRow.Size = new System.Drawing.Size(120, 23);
             this.numMaxRow.TabIndex = 3;
-            this.numMaxRow.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
             this.numMaxRow.Value = new decimal(new int[] {
             1,
             0,
@@ -149,7 +147,6 @@ namespace TcpClientTester
             this.numMaxColumn.Name = "numMaxColumn";
             this.numMaxColumn.Size = new System.Drawing.Size(120, 23);
             this.numMaxColumn.TabIndex = 5;
-            this.numMaxColumn.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
             this.numMaxColumn.Value = new decimal(new int[] {
             1,
             0,
@@ -182,7 +179,6 @@ namespace TcpClientTester
             this.numBufferSize.Name = "numBufferSize";
             this.numBufferSize.Size = new System.Drawing.Size(120, 23);
             this.numBufferSize.TabIndex = 7;
-            this.numBufferSize.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
             this.numBufferSize.Value = new decimal(new int[] {
             1,
             0,
