@@ -477,8 +477,8 @@ namespace TcpClientTester
         private void TcpClientTester_FormClosing(object sender, FormClosingEventArgs e)
         {
             // Each cell is written followed by a tab, and a row ends with CRLF at its first null
-            // cell. Saving stops at the first row whose first cell is null. For example,
-            // "01","02",null becomes "01\t02\t\r\n".
+            // cell or after its last column. Saving stops at the first row whose first cell is
+            // null. For example, "01","02",null becomes "01\t02\t\r\n".
             string sJoin = "";
             for (int i = 0; i < this.dgvList.RowCount; i++)
             {
@@ -498,6 +498,7 @@ namespace TcpClientTester
                         break;
                     }
                 }
+                if (!sJoin.EndsWith("\r\n")) sJoin += "\r\n";
             }
 
             Properties.Settings.Default.TCP_PORT = (int)this.numPort.Value;
@@ -893,7 +894,7 @@ namespace TcpClientTester
                         break;
 
                     case CallbackAction.SendMessageToClient:
-                        int iEnd = 0;
+                        int iEnd = this.dgvList.ColumnCount;
                         int iCurrentRow = this.dgvList.CurrentCell.RowIndex;
                         // The row after the current one must exist, because after a send the
                         // current cell moves down one row. So the last grid row is never sent as a
@@ -904,8 +905,8 @@ namespace TcpClientTester
                             return;
                         }
                         // The reply bytes are the cells from column 0 up to the first null or
-                        // blank cell. For example, cells "01","A0","" give 2 bytes. A blank first
-                        // cell means nothing is sent.
+                        // blank cell, or the whole row when it has none. For example, cells
+                        // "01","A0","" give 2 bytes. A blank first cell means nothing is sent.
                         for (int i = 0; i < this.dgvList.ColumnCount; i++)
                         {
                             if (this.dgvList.Rows[iCurrentRow].Cells[i].Value == null)

@@ -32,7 +32,7 @@ namespace TcpClientTester.Tests
         [Fact]
         public void EachBatchIsLoggedAndAnsweredWithTheNextRow()
         {
-            int port = Ui.Reset("01\t02\t\t04\t\r\n0A\t\r\n");
+            int port = Ui.Reset("01\t02\t\t04\t\r\n0A\t\r\n01\t02\t03\t04\t05\t\r\n");
             var form = Ui.Open();
             Ui.Get<Button>(form, "cmdStart").PerformClick();
             Assert.Contains("127.0.0.1 で、サービスを開始しました。", Ui.Log(form));
@@ -41,9 +41,11 @@ namespace TcpClientTester.Tests
             Assert.Equal(new byte[] { 0x01, 0x02 }, Ui.Ask(client, new byte[] { 0x10, 0x20, 0x30 }));
             Assert.Contains("「10-20-30」", Ui.Log(form));
             Assert.Equal(new byte[] { 0x0a }, Ui.Ask(client, new byte[] { 0x11 }));
-            Assert.Equal(2, Ui.Get<DataGridView>(form, "dgvList").CurrentCell.RowIndex);
+            // A row filled to its last column is sent whole.
+            Assert.Equal(new byte[] { 0x01, 0x02, 0x03, 0x04, 0x05 }, Ui.Ask(client, new byte[] { 0x12 }));
+            Assert.Equal(3, Ui.Get<DataGridView>(form, "dgvList").CurrentCell.RowIndex);
 
-            Assert.Null(Ui.Ask(client, new byte[] { 0x12 }, 1000));
+            Assert.Null(Ui.Ask(client, new byte[] { 0x13 }, 1000));
             Assert.Contains("返信データがありません。", Ui.Log(form));
             client.Close();
             Ui.Close(form);
@@ -213,8 +215,10 @@ namespace TcpClientTester.Tests
         {
             int port = Ui.Reset() + 1000;
             var form = Ui.Open();
-            Ui.Cell(form, 0, 0).Value = "01";
-            Ui.Cell(form, 0, 1).Value = "02";
+            for (int column = 0; column < 5; column++)
+            {
+                Ui.Cell(form, 0, column).Value = "0" + column;
+            }
             Ui.Cell(form, 1, 0).Value = "0a";
             Ui.Get<NumericUpDown>(form, "numPort").Value = port;
             Ui.Get<Button>(form, "cmdStart").PerformClick();
@@ -222,7 +226,7 @@ namespace TcpClientTester.Tests
             // The program ends here, and its listener with it.
             Ui.Get<Socket>(form, "soc_Srv").Close();
 
-            Assert.Equal("01\t02\t\r\n0a\t\r\n", Properties.Settings.Default.RESULT_DATA);
+            Assert.Equal("00\t01\t02\t03\t04\t\r\n0a\t\r\n", Properties.Settings.Default.RESULT_DATA);
             Assert.Equal(port, Properties.Settings.Default.TCP_PORT);
             Assert.Equal(0, Properties.Settings.Default.IF_NUMBER);
             Assert.True(Properties.Settings.Default.IS_START_FORMLOAD);
@@ -231,7 +235,7 @@ namespace TcpClientTester.Tests
             Assert.Equal("0a", Ui.Cell(form, 1, 0).Value);
             Assert.True(Ui.Get<Button>(form, "cmdStop").Enabled);
             Socket client = Ui.Connect(port);
-            Assert.Equal(new byte[] { 0x01, 0x02 }, Ui.Ask(client, new byte[] { 0x10 }));
+            Assert.Equal(new byte[] { 0x00, 0x01, 0x02, 0x03, 0x04 }, Ui.Ask(client, new byte[] { 0x10 }));
             client.Close();
             Ui.Close(form);
         }
