@@ -1,4 +1,3 @@
-using System;
 using System.Net;
 using System.Linq;
 using System.Net.Sockets;
@@ -67,7 +66,6 @@ namespace TcpClientTester.Tests
 
             Ui.Get<Button>(form, "cmdStatusClear").PerformClick();
             Assert.Equal("", Ui.Log(form));
-            Ui.Wait(300);
             Ui.Close(form);
         }
 
@@ -78,7 +76,7 @@ namespace TcpClientTester.Tests
             var form = Ui.Open();
             // The list shrank since the window opened: the chosen index is no longer there.
             System.Data.DataTable addresses = Ui.Get<System.Data.DataTable>(form, "dtCbo");
-            addresses.Rows.Add("192.0.2.1", addresses.Rows.Count);
+            addresses.Rows.Add("127.0.0.1", addresses.Rows.Count);
             Ui.Get<ComboBox>(form, "cboIP").SelectedValue = addresses.Rows.Count - 1;
 
             Form warning = Ui.Dialog(() => Ui.Get<Button>(form, "cmdStart").PerformClick(), d => d.Close());

@@ -64,12 +64,6 @@ namespace TcpClientTester.Tests
             return true;
         }
 
-        public static void Wait(int milliseconds)
-        {
-            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
-            Pump(() => DateTime.Now > end);
-        }
-
         /// <summary>Runs the action; the modal dialog it opens is handed to answer, whose job is to close it.</summary>
         public static Form Dialog(Action action, Action<Form> answer)
         {
