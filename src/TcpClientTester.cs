@@ -486,9 +486,9 @@ namespace TcpClientTester
                 {
                     break;
                 }
-                for (int j = 0; j < this.dgvList.ColumnCount; j++)
+                for (int j = 0; j <= this.dgvList.ColumnCount; j++)
                 {
-                    if (this.dgvList.Rows[i].Cells[j].Value != null)
+                    if (j < this.dgvList.ColumnCount && this.dgvList.Rows[i].Cells[j].Value != null)
                     {
                         sJoin += this.dgvList.Rows[i].Cells[j].Value.ToString() + "\t";
                     }
@@ -498,7 +498,6 @@ namespace TcpClientTester
                         break;
                     }
                 }
-                if (!sJoin.EndsWith("\r\n")) sJoin += "\r\n";
             }
 
             Properties.Settings.Default.TCP_PORT = (int)this.numPort.Value;
