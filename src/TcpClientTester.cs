@@ -692,10 +692,20 @@ namespace TcpClientTester
 
             //サーバ側ソケットの生成
             soc_Srv = new Socket(iep.Address.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
-            //サーバ側ソケットの設定
-            soc_Srv.Bind(iep);
-            // The backlog allows up to 1000 pending connections in the queue.
-            soc_Srv.Listen(1000);
+            try
+            {
+                //サーバ側ソケットの設定
+                soc_Srv.Bind(iep);
+                // The backlog allows up to 1000 pending connections in the queue.
+                soc_Srv.Listen(1000);
+            }
+            catch (SocketException ex)
+            {
+                // A port already in use is reported, and the socket is released.
+                soc_Srv.Close();
+                MessageBox.Show("サービスを開始できません。\r\n" + ex.Message, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return;
+            }
 
             // Accepting is asynchronous, and rec_Connect runs on a thread pool thread.
             soc_Srv.BeginAccept(new AsyncCallback(rec_Connect), soc_Srv);

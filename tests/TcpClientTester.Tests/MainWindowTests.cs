@@ -70,9 +70,9 @@ namespace TcpClientTester.Tests
         }
 
         [Fact]
-        public void StartWithAnAddressBeyondTheListWarnsInstead()
+        public void StartWithAnAddressBeyondTheListOrAPortInUseWarnsInstead()
         {
-            Ui.Reset();
+            int port = Ui.Reset();
             var form = Ui.Open();
             // The list shrank since the window opened: the chosen index is no longer there.
             System.Data.DataTable addresses = Ui.Get<System.Data.DataTable>(form, "dtCbo");
@@ -83,6 +83,16 @@ namespace TcpClientTester.Tests
             Assert.Equal(form.Text, warning.Text);
             Assert.True(Ui.Get<Button>(form, "cmdStart").Enabled);
             Assert.Equal("", Ui.Log(form));
+
+            Ui.Get<ComboBox>(form, "cboIP").SelectedValue = 0;
+            Socket other = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            other.Bind(new IPEndPoint(IPAddress.Loopback, port));
+            other.Listen(1);
+            Assert.NotNull(Ui.Dialog(() => Ui.Get<Button>(form, "cmdStart").PerformClick(), d => d.Close()));
+            Assert.True(Ui.Get<Button>(form, "cmdStart").Enabled);
+            other.Close();
+            Ui.Get<Button>(form, "cmdStart").PerformClick();
+            Assert.Contains("サービスを開始しました。", Ui.Log(form));
             Ui.Close(form);
         }
 
