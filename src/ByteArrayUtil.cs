@@ -22,7 +22,7 @@ namespace TcpClientTester
 			Boolean bRet = false;
 
 			//エラーチェック処理
-			if ((( iByteNum < 0 ) || (iBitNum < 0) || ( 7 < iBitNum ) ||( tmpByte.Length + 1 < iByteNum ) ))
+			if ((( iByteNum < 0 ) || (iBitNum < 0) || ( 7 < iBitNum ) ||( tmpByte.Length - 1 < iByteNum ) ))
 			{
 				throw new OverflowException();
 			}
@@ -50,7 +50,7 @@ namespace TcpClientTester
 		public static void SetBitToByteArray(Byte[] tmpByte, Int32 iByteNum, Int32 iBitNum, Boolean bValue)
 		{
 			//エラーチェック処理
-			if ((( iByteNum < 0 ) || (iBitNum < 0) || ( 7 < iBitNum ) ||( tmpByte.Length + 1 < iByteNum ) ))
+			if ((( iByteNum < 0 ) || (iBitNum < 0) || ( 7 < iBitNum ) ||( tmpByte.Length - 1 < iByteNum ) ))
 			{
 				throw new OverflowException();
 			}
@@ -102,7 +102,7 @@ namespace TcpClientTester
 			Byte[] rcvByte = new Byte[4];
 
 			//エラーチェック処理
-			if ((( iStartNum < 0 ) || (iCloseNum < 0) || (tmpByte.Length + 1 < iStartNum ) || ( tmpByte.Length + 1 < iCloseNum ) || (iStartNum > iCloseNum) || (iCloseNum - iStartNum > 4)))
+			if ((( iStartNum < 0 ) || (iCloseNum < 0) || (tmpByte.Length - 1 < iStartNum ) || ( tmpByte.Length - 1 < iCloseNum ) || (iStartNum > iCloseNum) || (iCloseNum - iStartNum > 3)))
 			{
 				throw new OverflowException();
 			}
@@ -132,7 +132,7 @@ namespace TcpClientTester
 		{
 			Int32 i = 0;
 			//エラーチェック処理
-			if ((( iStartNum < 0 ) || (iCloseNum < 0) || (rcvByte.Length + 1 < iStartNum ) || ( rcvByte.Length + 1 < iCloseNum ) || (iStartNum > iCloseNum) || (iCloseNum - iStartNum > 4)))
+			if ((( iStartNum < 0 ) || (iCloseNum < 0) || (rcvByte.Length - 1 < iStartNum ) || ( rcvByte.Length - 1 < iCloseNum ) || (iStartNum > iCloseNum) || (iCloseNum - iStartNum > 3)))
 			{
 				throw new OverflowException();
 			}
@@ -165,7 +165,7 @@ namespace TcpClientTester
 			string strRet = "";
 
 			//エラーチェック処理
-			if ((( iStartNum < 0 ) || (iCloseNum < 0) || (rcvByte.Length + 1 < iStartNum ) || ( rcvByte.Length + 1 < iCloseNum ) || (iStartNum > iCloseNum)))
+			if ((( iStartNum < 0 ) || (iCloseNum < 0) || (rcvByte.Length - 1 < iStartNum ) || ( rcvByte.Length - 1 < iCloseNum ) || (iStartNum > iCloseNum)))
 			{
 				throw new OverflowException();
 			}
