@@ -393,7 +393,7 @@ namespace TcpClientTester
                     this.dgvList.Columns[i].HeaderText = (i + 1).ToString();
                 }
 
-                // pasteDate writes from the current cell and does nothing when the current cell is
+                // pasteData writes from the current cell and does nothing when the current cell is
                 // null. Setting the top-left cell makes the restored data start at row 0, column
                 // 0.
                 this.dgvList.CurrentCell = this.dgvList.Rows[0].Cells[0];
@@ -410,8 +410,8 @@ namespace TcpClientTester
             this.iMaxClientSocket = Properties.Settings.Default.MAX_CLIENT_SOCKET;
 
             // This restores the grid text saved on closing. It is in the same tab and newline
-            // format that pasteDate reads.
-            pasteDate((string)Properties.Settings.Default.RESULT_DATA);
+            // format that pasteData reads.
+            pasteData((string)Properties.Settings.Default.RESULT_DATA);
 
             // The slot count comes from MAX_CLIENT_SOCKET. This limits how many live clients are
             // kept at one time.
@@ -539,7 +539,7 @@ namespace TcpClientTester
         {
             if (e.Control && e.KeyCode == Keys.V)
             {//ペースト
-                pasteDate(Clipboard.GetText());
+                pasteData(Clipboard.GetText());
             }
             if (e.KeyCode == Keys.Delete)
             {//選択セルのクリア
@@ -968,7 +968,7 @@ namespace TcpClientTester
         /// ペースト処理
         /// </summary>
         /// <param name="sData"></param>
-        private void pasteDate(string sData)
+        private void pasteData(string sData)
         {
             if (this.dgvList.CurrentCell == null)
             {
