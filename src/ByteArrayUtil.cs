@@ -98,7 +98,6 @@ namespace TcpClientTester
 		/// <remarks>引数が異常値のときはOverflowExceptionをスローします。</remarks>
 		public static Int32 GetIntByByteArray(Byte[] tmpByte, Int32 iStartNum, Int32 iCloseNum)
 		{
-			Int32 iRet = 0;
 			Byte[] rcvByte = new Byte[4];
 
 			//エラーチェック処理
@@ -114,9 +113,7 @@ namespace TcpClientTester
 				// which BitConverter reads as 258 on a little-endian machine.
 				rcvByte[(iCloseNum - iStartNum) - (i - iStartNum)] = tmpByte[i];
 			}
-			iRet = BitConverter.ToInt32(rcvByte,0);
-
-			return iRet;
+			return BitConverter.ToInt32(rcvByte,0);
 		}
 
 		/// <summary>

@@ -411,7 +411,7 @@ namespace TcpClientTester
 
             // This restores the grid text saved on closing. It is in the same tab and newline
             // format that pasteData reads.
-            pasteData((string)Properties.Settings.Default.RESULT_DATA);
+            pasteData(Properties.Settings.Default.RESULT_DATA);
 
             // The slot count comes from MAX_CLIENT_SOCKET. This limits how many live clients are
             // kept at one time.
@@ -666,7 +666,7 @@ namespace TcpClientTester
                 return;
             }
 
-            execRootThread(CallbackAction.SendMessageToClient, (Socket)this.soc_Cli[0], null);
+            execRootThread(CallbackAction.SendMessageToClient, this.soc_Cli[0], null);
         }
         #endregion
 
@@ -979,15 +979,14 @@ namespace TcpClientTester
             int iColumnPosition = this.dgvList.CurrentCell.ColumnIndex;
 
             // クリップボードの値
-            string txt = sData;
-            if (string.IsNullOrEmpty(txt)) return;
+            if (string.IsNullOrEmpty(sData)) return;
 
             // 改行を統一：\r\n or \r ⇒ \n
-            txt = txt.Replace("\r\n", "\n");
-            txt = txt.Replace('\r', '\n');
+            sData = sData.Replace("\r\n", "\n");
+            sData = sData.Replace('\r', '\n');
 
             // 行ごとに分割し、1行ずつ処理
-            foreach (string line in txt.Split('\n'))
+            foreach (string line in sData.Split('\n'))
             {
                 // タブ・ハイフン・コロン・空白区切りで分割
                 string wl = line.Replace("-", "\t").Replace(":", "\t").Replace(" ", "\t");
