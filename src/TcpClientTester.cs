@@ -338,7 +338,7 @@ namespace TcpClientTester
             operate(false);
 
             #region セル関連
-            int iPostionStart = -1;
+            int iPositionStart = -1;
 
             //IPアドレス一覧取得
             IPAddress[] adrList = Dns.GetHostAddresses(Dns.GetHostName());
@@ -356,7 +356,7 @@ namespace TcpClientTester
                     // current address list. Otherwise the combo keeps its default selection.
                     if (i == Properties.Settings.Default.IF_NUMBER)
                     {
-                        iPostionStart = i;
+                        iPositionStart = i;
                     }
                     this.dtCbo.Rows.Add(adrList[i].ToString(), i);
                 }
@@ -368,9 +368,9 @@ namespace TcpClientTester
                 this.cboIP.ValueMember = "Index";
                 this.cboIP.DisplayMember = "Address";
 
-                if (iPostionStart != -1)
+                if (iPositionStart != -1)
                 {
-                    this.cboIP.SelectedValue = iPostionStart;
+                    this.cboIP.SelectedValue = iPositionStart;
                 }
 
             }
@@ -729,9 +729,9 @@ namespace TcpClientTester
             {
                 soc = listener.EndAccept(ar);
 
-                ClientSoc t = new ClientSoc(soc);
+                ClientSoc clientSoc = new ClientSoc(soc);
                 //受信を開始する
-                soc.BeginReceive(t.ReceiveBuffer, 0, t.ReceiveBuffer.Length, SocketFlags.None, new AsyncCallback(rec_Data), t);
+                soc.BeginReceive(clientSoc.ReceiveBuffer, 0, clientSoc.ReceiveBuffer.Length, SocketFlags.None, new AsyncCallback(rec_Data), clientSoc);
             }
             catch
             {
@@ -761,14 +761,14 @@ namespace TcpClientTester
         /// </summary>
         private void rec_Data(IAsyncResult ar)
         {
-            ClientSoc t = (ClientSoc)ar.AsyncState;
+            ClientSoc clientSoc = (ClientSoc)ar.AsyncState;
             byte[] DataBuff = null;
 
-            int recData = 0;
+            int recSize = 0;
             try
             {
                 //受信したサイズを取得する
-                recData = t.Socket.EndReceive(ar);
+                recSize = clientSoc.Socket.EndReceive(ar);
             }
             catch (ObjectDisposedException)
             {
@@ -777,16 +777,16 @@ namespace TcpClientTester
             }
             catch (Exception)
             {
-                recData = 0;
+                recSize = 0;
             }
 
             // Zero bytes from EndReceive means the peer closed the connection. Any other receive
             // failure is handled the same way.
-            if (recData <= 0)
+            if (recSize <= 0)
             {//切断動作
                 //メッセージ
-                execRootThread(CallbackAction.AddLogString, null, "クライアント： " + ((IPEndPoint)t.Socket.RemoteEndPoint).Address.ToString() + "から切断されました。");
-                t.Socket.Close();
+                execRootThread(CallbackAction.AddLogString, null, "クライアント： " + ((IPEndPoint)clientSoc.Socket.RemoteEndPoint).Address.ToString() + "から切断されました。");
+                clientSoc.Socket.Close();
 
                 // In single-connection mode the listener was closed after the first accept. It is
                 // rebuilt here so the next client can connect.
@@ -800,16 +800,16 @@ namespace TcpClientTester
 
 
             //受信したデータを蓄積する
-            t.ReceivedData.Write(t.ReceiveBuffer, 0, recData);
+            clientSoc.ReceivedData.Write(clientSoc.ReceiveBuffer, 0, recSize);
             //まだ受信したデータが残っているかどうか調べる
-            if (t.Socket.Available == 0)
+            if (clientSoc.Socket.Available == 0)
             {
                 //受信したデータを配列に格納
-                DataBuff = t.ReceivedData.ToArray();
+                DataBuff = clientSoc.ReceivedData.ToArray();
                 //データ書き込み終了
-                t.ReceivedData.Close();
+                clientSoc.ReceivedData.Close();
                 //データを格納した配列をClearする
-                t.ReceivedData = new System.IO.MemoryStream();
+                clientSoc.ReceivedData = new System.IO.MemoryStream();
             }
 
             //データが格納されているか
@@ -817,24 +817,24 @@ namespace TcpClientTester
             {
                 //メッセージ
                 execRootThread(CallbackAction.AddLogString, null
-                                , "クライアント： " + ((IPEndPoint)t.Socket.RemoteEndPoint).Address.ToString() + "からデータを受信しました。「" + ByteArrayUtil.GetHexStrByByteArray(DataBuff, 0, DataBuff.Length - 1) + "」"
+                                , "クライアント： " + ((IPEndPoint)clientSoc.Socket.RemoteEndPoint).Address.ToString() + "からデータを受信しました。「" + ByteArrayUtil.GetHexStrByByteArray(DataBuff, 0, DataBuff.Length - 1) + "」"
                 );
 
                 // Each complete received batch uses up exactly one grid row as its reply. The row
                 // is the one holding the current cell.
-                execRootThread(CallbackAction.SendMessageToClient, t.Socket, null);
+                execRootThread(CallbackAction.SendMessageToClient, clientSoc.Socket, null);
             }
 
             //受信を再開する
             try
             {
-                t.Socket.BeginReceive(t.ReceiveBuffer, 0, t.ReceiveBuffer.Length, SocketFlags.None, new AsyncCallback(rec_Data), t);
+                clientSoc.Socket.BeginReceive(clientSoc.ReceiveBuffer, 0, clientSoc.ReceiveBuffer.Length, SocketFlags.None, new AsyncCallback(rec_Data), clientSoc);
             }
             catch
             {
                 //メッセージ
-                execRootThread(CallbackAction.AddLogString, null, "クライアント： " + ((IPEndPoint)t.Socket.RemoteEndPoint).Address.ToString() + "から切断されました。");
-                t.Socket.Close();
+                execRootThread(CallbackAction.AddLogString, null, "クライアント： " + ((IPEndPoint)clientSoc.Socket.RemoteEndPoint).Address.ToString() + "から切断されました。");
+                clientSoc.Socket.Close();
             }
         }
         #endregion
@@ -871,29 +871,29 @@ namespace TcpClientTester
                         break;
 
                     case CallbackAction.ClientSocketManagement:
-                        int iPossition = -1;
+                        int iPosition = -1;
                         // The first slot that is empty or no longer connected is reused. If no
                         // slot is free, the new socket is closed at once.
                         for (int i = 0; i < this.iMaxClientSocket; i++)
                         {
                             if (this.soc_Cli[i] == null)
                             {//割り当てできそうなソケットのポジションを記憶
-                                iPossition = i;
+                                iPosition = i;
                                 break;
                             }
                             else
                             {
                                 if (!this.soc_Cli[i].Connected)
                                 {//割り当てできそうなソケットのポジションを記憶
-                                    iPossition = i;
+                                    iPosition = i;
                                     break;
                                 }
                             }
                         }
-                        if (iPossition != -1)
+                        if (iPosition != -1)
                         {//割りあて可能
                             // Slot 0 is the socket the send button uses in single-connection mode.
-                            this.soc_Cli[iPossition] = soc;
+                            this.soc_Cli[iPosition] = soc;
                         }
                         else
                         {//接続エラー切断
