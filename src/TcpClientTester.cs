@@ -13,7 +13,7 @@ namespace TcpClientTester
     {
         private static readonly ILog logger = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
 
-        #region Close規定値
+        #region 列挙型
         /// <summary>
         /// These are the actions execRootThread runs on the UI thread.
         /// </summary>
